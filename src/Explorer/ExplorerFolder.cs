@@ -244,7 +244,7 @@ namespace SeldaVio.MEX.Explorer
         public IEnumIDList EnumObjects(ShellEnumFlags flags)
         {
             IEnumIDList eidl = null;
-            isf.EnumObjects(MyIDL.hWindow, flags, ref eidl);
+            isf.EnumObjects(MyIDL.hWindow, flags, out eidl);
 
             return eidl;
         }

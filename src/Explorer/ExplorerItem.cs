@@ -662,10 +662,10 @@ namespace SeldaVio.MEX.Explorer
 
         private bool GetAttributeValue(GetAttributeOfFlags attr)
         {
-            GetAttributeOfFlags attr2;
+            GetAttributeOfFlags attr2 = attr;
             // Queries the parent folder afresh instead of using the cached mAttrs.
             m_sfParent.GetAttributesOf(1, IDL, out attr2);
-            return attr == attr2;
+            return attr2.Equals(attr2 | attr);
         }
 
         private string getFullPathNonCached()

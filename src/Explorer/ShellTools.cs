@@ -23,7 +23,7 @@ namespace SeldaVio.MEX.Explorer
 			SHFILEINFO shInfo = new SHFILEINFO();
 
 			//Request the system icon index in the requested icon size
-			ShellFileInfoFlags flags = ShellFileInfoFlags.SHGFI_SYSICONINDEX | IconSize;
+			ShellFileInfoFlags flags = ShellFileInfoFlags.SHGFI_SYSICONINDEX | ShellFileInfoFlags.SHGFI_PIDL | IconSize;
 
 			//lets get a handle to the desktop folder
 			IntPtr pIDL;
