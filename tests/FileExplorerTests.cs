@@ -79,6 +79,8 @@ namespace SeldaVio.MEX.Tests
         [Fact]
         public void RenamesInPlaceAndKeepsTheNameWhenTheRenameFails()
         {
+            mExplorer.Items[0].ListViewItem.Selected = true;
+            Assert.False(mListView.LabelEdit);
             LabelEditEventArgs folderUp = new LabelEditEventArgs(0);
             raise("OnBeforeLabelEdit", folderUp);
             Assert.True(folderUp.CancelEdit);
@@ -89,6 +91,8 @@ namespace SeldaVio.MEX.Tests
             Assert.True(taken.CancelEdit);
             Assert.True(File.Exists(Path.Combine(mTemp.Path, "a.txt")));
 
+            mExplorer.Items[index].ListViewItem.Selected = true;
+            Assert.True(mListView.LabelEdit);
             LabelEditEventArgs before = new LabelEditEventArgs(index);
             raise("OnBeforeLabelEdit", before);
             Assert.False(before.CancelEdit);

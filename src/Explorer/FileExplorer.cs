@@ -42,6 +42,7 @@ namespace SeldaVio.MEX.Explorer
                 if (column.Visible)
                     mListView.Columns.Add(column.Text, column.Width);
             mListView.ItemActivate += new EventHandler(onListView_ItemActivate);
+            mListView.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(onListView_ItemSelectionChanged);
             mListView.BeforeLabelEdit += new LabelEditEventHandler(onListView_BeforeLabelEdit);
             mListView.AfterLabelEdit += new LabelEditEventHandler(onListView_AfterLabelEdit);
             mListView.HandleCreated += new EventHandler(onListView_HandleCreated);
@@ -162,6 +163,16 @@ namespace SeldaVio.MEX.Explorer
                 CurFolder = item.GetParentShellFolder();
             else if (item.IsFolder())
                 CurFolder = item.ToShellIFolder();
+        }
+
+        /// <summary>
+        /// A click on a selected row that cannot be renamed starts no edit at all: Mono's list
+        /// fails when an edit begun by the mouse is cancelled in BeforeLabelEdit.
+        /// </summary>
+        private void onListView_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
+        {
+            if (e.IsSelected)
+                mListView.LabelEdit = ExplorerItem.FromListViewItem(e.Item).CanRename();
         }
 
         private void onListView_BeforeLabelEdit(object sender, LabelEditEventArgs e)
