@@ -104,8 +104,13 @@ namespace SeldaVio.MEX.Explorer
                 fillNode(node);
                 TreeNode found = null;
                 foreach (TreeNode child in node.Nodes)
+                {
                     if (((ExplorerItem)child.Tag).GetParsingName() == parsingName)
+                    {
                         found = child;
+                        break;
+                    }
+                }
                 if (found == null)
                     return null;
                 node = found;
