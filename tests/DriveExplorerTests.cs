@@ -74,5 +74,29 @@ namespace SeldaVio.MEX.Tests
             mFileExplorer.CurFolder = mTemp.Open("sub/inner");
             Assert.Equal(mTemp.Path, selectedPath());
         }
+
+        [Fact]
+        public void LinkingTakesNoFolderFromAnUnloadedTreeAndDropsBothOldPairings()
+        {
+            mFileExplorer.CurFolder = mTemp.Open();
+            mDriveExplorer.mLoaded = false;
+            ExplorerSync.Sync(mFileExplorer, mDriveExplorer);
+            Assert.Equal(mTemp.Path, mFileExplorer.CurFolder.GetFullPath());
+            mDriveExplorer.mLoaded = true;
+
+            FileExplorer otherFiles = new FileExplorer();
+            DriveExplorer otherDrives = new DriveExplorer();
+            mForm.Controls.Add(otherFiles);
+            mForm.Controls.Add(otherDrives);
+            otherFiles.CurFolder = mTemp.Open("sub");
+            otherDrives.CurFolder = mTemp.Open("sub");
+            ExplorerSync.Sync(otherFiles, otherDrives);
+
+            // Each explorer leaves its old partner: the tree now drives this file list alone.
+            ExplorerSync.Sync(mFileExplorer, otherDrives);
+            otherDrives.CurFolder = mTemp.Open("sub/inner");
+            Assert.Equal(Path.Combine(mTemp.Path, "sub", "inner"), mFileExplorer.CurFolder.GetFullPath());
+            Assert.Equal(Path.Combine(mTemp.Path, "sub"), otherFiles.CurFolder.GetFullPath());
+        }
     }
 }

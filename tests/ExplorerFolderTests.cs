@@ -55,7 +55,10 @@ namespace SeldaVio.MEX.Tests
         [Fact]
         public void SpecialFoldersResolve()
         {
-            Assert.True(ExplorerFolder.FromSpecialFolderName(IntPtr.Zero, "Desktop").IsDesktopFolder());
+            ExplorerFolder desktop = ExplorerFolder.FromSpecialFolderName(IntPtr.Zero, "Desktop");
+            Assert.True(desktop.IsDesktopFolder());
+            // Disposing the shared desktop must leave it usable for later lookups.
+            desktop.Dispose();
             ExplorerFolder documents = ExplorerFolder.FromSpecialFolder(IntPtr.Zero, SpecialFolder.MyDocuments);
             Assert.Equal(Environment.GetEnvironmentVariable("HOME").TrimEnd('/'), documents.GetFullPath());
         }

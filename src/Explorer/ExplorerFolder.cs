@@ -136,6 +136,7 @@ namespace SeldaVio.MEX.Explorer
                     sf = FromSpecialFolder(hWnd, folder);
                     if (sf.GetDisplayName().ToUpper() == SpecialFolderName.ToUpper())
                         return sf;
+                    sf.Dispose();
                 }
                 // ReSharper disable EmptyGeneralCatchClause
                 catch
@@ -260,12 +261,14 @@ namespace SeldaVio.MEX.Explorer
 
             IntPtr pidl = idList.Handle;
 
-            isf.GetDisplayNameOf(pidl, flags, out lStr);
+            if (WindowsAPI.FAILED(isf.GetDisplayNameOf(pidl, flags, out lStr)))
+                throw new Exception("GetDisplayNameOf failed");
 
             IntPtr ttl;
             // StrRetToStr allocates a new task-memory string, which is copied into a managed
             // string and then freed.
-            WindowsAPI.StrRetToStr(ref lStr, pidl, out ttl);
+            if (WindowsAPI.FAILED(WindowsAPI.StrRetToStr(ref lStr, pidl, out ttl)))
+                throw new Exception("StrRetToStr failed");
 
             string ret = Marshal.PtrToStringAuto(ttl).Substring(0);
             Marshal.FreeCoTaskMem(ttl);
@@ -307,7 +310,9 @@ namespace SeldaVio.MEX.Explorer
         }
         protected virtual void Dispose(bool disposing)
         {
-            Marshal.ReleaseComObject(isf);
+            // The cached desktop folder is shared by every caller, so its interface stays.
+            if (this != mDesktopFolder)
+                Marshal.ReleaseComObject(isf);
         }
         static private IShellFolder GetDesktopIShellFolder()
         {

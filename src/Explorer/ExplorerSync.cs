@@ -28,12 +28,15 @@ namespace SeldaVio.MEX.Explorer
 
 			}
 
+			// The drive explorer's own old pairing is dropped as well.
+			if(fe!=null && de!=null && de.mExplorerSync!=null) de.mExplorerSync.UnSync();
+
 			if(fe!=null && de!=null) new ExplorerSync(fe,de);
 		}		
 
 		public void SyncByDriveEx()
 		{			
-			if(pFileExplorer.mIsHandleCreated && pFileExplorer.mIsHandleCreated)
+			if(pFileExplorer.mIsHandleCreated && pDriveExplorer.mLoaded)
 				pFileExplorer.CurFolder = pDriveExplorer.CurFolder;
 		}
 
@@ -62,8 +65,8 @@ namespace SeldaVio.MEX.Explorer
 
 		public void FileExplorer_FolderChanged(object sender, EventArgs e)
 		{
-			// Synced is cleared by UnSync, so an unlinked instance stops copying folders even
-			// while its handlers stay attached.
+			// UnSync clears Synced and detaches these handlers, so an unlinked instance stops
+			// copying folders.
 			if(Synced) SyncByFileEx();
 		}
 		
@@ -87,6 +90,8 @@ namespace SeldaVio.MEX.Explorer
 			pFileExplorer.mExplorerSync=null;
 			pDriveExplorer.mExplorerSync=null;
 			Synced=false;
+			pFileExplorer.FolderChanged-=new EventHandler(FileExplorer_FolderChanged);
+			pDriveExplorer.FolderChanged-=new EventHandler(DriveExplorer_FolderChanged);
 		}
 	}
 }
