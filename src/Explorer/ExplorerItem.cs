@@ -521,7 +521,7 @@ namespace SeldaVio.MEX.Explorer
         {
             if (m_sfParent == null)
                 return true;
-            return GetAttributeValue(GetAttributeOfFlags.DROPEFFECT_SCROLL);
+            return GetAttributeValue(GetAttributeOfFlags.SFGAO_HASSUBFOLDER);
         }
 
         internal bool IsBrowsableFile()

@@ -46,8 +46,7 @@ namespace SeldaVio.MEX.Utils.Win32
     }
 
     /// <summary>
-    /// SFGAO attributes asked of IShellFolder.GetAttributesOf, beside the DROPEFFECT values that
-    /// share their low and high bits.
+    /// SFGAO attributes asked of IShellFolder.GetAttributesOf; DROPEFFECT_NONE asks for none.
     /// </summary>
     [Flags]
     public enum GetAttributeOfFlags : uint
@@ -59,7 +58,7 @@ namespace SeldaVio.MEX.Utils.Win32
         SFGAO_FILESYSANCESTOR = 0x10000000,
         SFGAO_FOLDER = 0x20000000,
         SFGAO_FILESYSTEM = 0x40000000,
-        DROPEFFECT_SCROLL = 0x80000000 // the bit of SFGAO_HASSUBFOLDER
+        SFGAO_HASSUBFOLDER = 0x80000000
     }
 
     [Flags]
