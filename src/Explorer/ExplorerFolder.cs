@@ -51,10 +51,9 @@ namespace SeldaVio.MEX.Explorer
             if (mDesktopFolder != null) return mDesktopFolder;
 
             IntPtr pIDL;
-            // Folder value 0 is the desktop, which also serves as the root for every absolute ID
-            // list.
+            // The desktop also serves as the root for every absolute ID list.
             int result = WindowsAPI.SHGetSpecialFolderLocation(hWnd,
-                                                               0u, out pIDL);
+                                                               (uint)SpecialFolder.Desktop, out pIDL);
             if (WindowsAPI.FAILED(result))
                 throw new Exception("Failed to get desktop folder location");
 
@@ -174,7 +173,7 @@ namespace SeldaVio.MEX.Explorer
             IShellFolder iSF = null;
 
             // The interface ID requested here must match the IShellFolder out parameter.
-            Guid guid = new Guid("000214E6-0000-0000-c000-000000000046");
+            Guid guid = typeof(IShellFolder).GUID;
 
             int result = isf.BindToObject(idList.Handle, IntPtr.Zero,
                                           ref guid, out iSF);

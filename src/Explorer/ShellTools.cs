@@ -27,7 +27,7 @@ namespace SeldaVio.MEX.Explorer
 
 			//lets get a handle to the desktop folder
 			IntPtr pIDL;
-			WindowsAPI.SHGetSpecialFolderLocation(IntPtr.Zero,0x0000,out pIDL);
+			WindowsAPI.SHGetSpecialFolderLocation(IntPtr.Zero,(uint)SpecialFolder.Desktop,out pIDL);
 			
 			// SHGFI_SYSICONINDEX makes SHGetFileInfo return the shared system image list handle
 			// rather than one icon; the desktop item only serves as a path to reach it.
