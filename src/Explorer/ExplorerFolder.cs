@@ -193,10 +193,9 @@ namespace SeldaVio.MEX.Explorer
             ArrayList arrayList = new ArrayList();
             IntPtr pidl;
             uint numObj;
-            int hr;
             // Next returns 0 only while it yields an item, and any other result ends the loop.
             // Each pidl is relative to this folder.
-            while (0 == (hr = eidl.Next(1, out pidl, out numObj)))
+            while (0 == eidl.Next(1, out pidl, out numObj))
             {
                 arrayList.Add(pidl);
             }
@@ -252,7 +251,7 @@ namespace SeldaVio.MEX.Explorer
         {
             IntPtr a = idList.Handle;
 
-            isf.GetAttributesOf((uint)count, ref a, out attributes);
+            isf.GetAttributesOf(count, ref a, out attributes);
         }
         public string GetDisplayNameOf(ShellIDList idList, ShellGetDisplayNameOfFlags flags)
         {
@@ -263,14 +262,14 @@ namespace SeldaVio.MEX.Explorer
             if (WindowsAPI.FAILED(isf.GetDisplayNameOf(pidl, flags, out lStr)))
                 throw new Exception("GetDisplayNameOf failed");
 
-            IntPtr ttl;
+            IntPtr pszName;
             // StrRetToStr allocates a new task-memory string, which is copied into a managed
             // string and then freed.
-            if (WindowsAPI.FAILED(WindowsAPI.StrRetToStr(ref lStr, pidl, out ttl)))
+            if (WindowsAPI.FAILED(WindowsAPI.StrRetToStr(ref lStr, pidl, out pszName)))
                 throw new Exception("StrRetToStr failed");
 
-            string ret = Marshal.PtrToStringAuto(ttl).Substring(0);
-            Marshal.FreeCoTaskMem(ttl);
+            string ret = Marshal.PtrToStringAuto(pszName);
+            Marshal.FreeCoTaskMem(pszName);
 
             return ret;
         }

@@ -486,14 +486,13 @@ namespace SeldaVio.MEX.Explorer
             if (mFolderUp)
                 return null;
 
-            ShellFileInfoFlags flags = (ShellFileInfoFlags.SHGFI_LARGEICON);
+            ShellFileInfoFlags flags = ShellFileInfoFlags.SHGFI_LARGEICON;
             if (pAsSmallIcon)
                 flags |= ShellFileInfoFlags.SHGFI_SMALLICON;
             if (IsLink())
                 flags |= ShellFileInfoFlags.SHGFI_LINKOVERLAY;
 
-            var hIcon = mAbsIDL.GetIcon(flags);
-            return hIcon;
+            return mAbsIDL.GetIcon(flags);
         }
 
         /// <summary>
@@ -506,11 +505,10 @@ namespace SeldaVio.MEX.Explorer
             if (mFolderUp)
                 return 1;
 
-            ShellFileInfoFlags flags = (ShellFileInfoFlags.SHGFI_LARGEICON);
+            ShellFileInfoFlags flags = ShellFileInfoFlags.SHGFI_LARGEICON;
             if (pSmallIcon)
                 flags |= ShellFileInfoFlags.SHGFI_SMALLICON;
-            int iconIndex = mAbsIDL.GetIconIndex(flags);
-            return iconIndex;
+            return mAbsIDL.GetIconIndex(flags);
         }
 
         /// <summary>
@@ -619,9 +617,7 @@ namespace SeldaVio.MEX.Explorer
             if (pCols.AttributsColumn.Visible)
                 colItems.Add(GetAttrString());
 
-            string[] items = colItems.ToArray();
-            ListViewItem lvi = getListViewItem(items, pSim);
-            return lvi;
+            return getListViewItem(colItems.ToArray(), pSim);
         }
 
         internal ListViewItem ToFolderUpListViewItem()

@@ -8,7 +8,7 @@ namespace SeldaVio.MEX.Explorer
     /// </summary>
     /// <remarks>
     /// Note that users will not need to instantiate this class, it is for internal
-    /// use by the FileExploer and Selected properties
+    /// use by the FileExplorer and Selected properties
     /// </remarks>
     public class ExplorerItemCollection : IEnumerable
     {

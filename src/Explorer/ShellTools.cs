@@ -36,9 +36,7 @@ namespace SeldaVio.MEX.Explorer
 
 			// Wrapping the ID list lets ShellIDList release it; this happens before the failure
 			// check so it is released on both paths.
-			ShellIDList pShellIDList = new ShellIDList(pIDL, IntPtr.Zero);
-
-			pShellIDList.Dispose();
+			new ShellIDList(pIDL, IntPtr.Zero).Dispose();
 
 			if (hImgSmall==IntPtr.Zero)
 				throw new Exception("GetSystemImageListHandle failed");
