@@ -78,7 +78,7 @@ namespace SeldaVio.MEX.Utils.Win32
             if (count == 0)
                 return fromBytes(new byte[0], mHWnd);
             int start = itemOffset(count - 1);
-            return fromBytes(getBytes(start, Length - start), mHWnd);
+            return fromBytes(getBytes(start, itemSize(start)), mHWnd);
         }
 
         /// <summary>
